@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace GaldeTro
+{
+    public partial class MainWindow : Window
+    {
+    }
+}
