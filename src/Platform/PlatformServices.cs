@@ -4,8 +4,10 @@ namespace GaldeTro.Platform;
 
 public static class PlatformServices
 {
-    public static ISoundPlayer CreateSoundPlayer() => new Windows.WindowsSoundPlayer();
-    public static IDataProtection CreateDataProtection() => new Windows.WindowsDataProtection();
+    public static ISoundPlayer CreateSoundPlayer() =>
+        OperatingSystem.IsWindows() ? new Windows.WindowsSoundPlayer() : new FallbackSoundPlayer();
+    public static IDataProtection CreateDataProtection() =>
+        OperatingSystem.IsWindows() ? new Windows.WindowsDataProtection() : new FallbackDataProtection();
 }
 
 internal class FallbackSoundPlayer : ISoundPlayer

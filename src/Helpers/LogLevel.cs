@@ -1,0 +1,9 @@
+namespace GaldeTro.Helpers;
+
+public enum LogLevel
+{
+    Debug,
+    Info,
+    Warning,
+    Error
+}

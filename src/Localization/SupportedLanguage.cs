@@ -1,0 +1,7 @@
+namespace GaldeTro.Localization;
+
+public enum SupportedLanguage
+{
+    Spanish,
+    English
+}

@@ -1,8 +1,0 @@
-using Avalonia.Controls;
-
-namespace GaldeTro
-{
-    public partial class MainWindow : Window
-    {
-    }
-}
