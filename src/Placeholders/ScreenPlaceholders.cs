@@ -18,6 +18,7 @@ namespace GaldeTro.ViewModels
     public partial class MainViewModel
     {
         public ObservableCollection<ScreenInfo> Screens { get; } = new();
+        public ScreenInfo? SelectedScreen { get; set; }
         public bool HasSecondScreen => Screens.Count > 1;
         public bool IsFullscreen { get; set; }
         [RelayCommand] private void ExtendToSecondScreen() { }
