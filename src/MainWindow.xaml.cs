@@ -39,6 +39,8 @@ namespace GaldeTro
             DataContext = new MainViewModel();
             Opened += MainWindow_Opened;
             Closing += MainWindow_Closing;
+            // Tunnel, so the shortcuts run before the window's own arrow-key focus navigation.
+            AddHandler(KeyDownEvent, MainWindow_KeyDown, RoutingStrategies.Tunnel);
         }
 
         /// <summary>
