@@ -28,13 +28,13 @@ namespace GaldeTro
         
         public MainWindow()
         {
+            // Set before InitializeComponent: the output buttons bind it once, when the XAML loads.
+            ChangeOutputCommand = new RelayCommand<string>(ExecuteChangeOutput);
             InitializeComponent();
             
             // One licence service is shared by the gate evaluations, the gate dialog and the
             // management window; this window owns it and disposes it on Closing.
             _licenseService = new LicenseService();
-            
-            ChangeOutputCommand = new RelayCommand<string>(ExecuteChangeOutput);
             
             DataContext = new MainViewModel();
             Opened += MainWindow_Opened;

@@ -62,4 +62,17 @@ public class MainWindowTests : DataFolderTest
             vm.Dispose();
         }
     }
+
+    [AvaloniaFact]
+    public void OutputButtons_ChangeTheSelectedOutput()
+    {
+        var window = new MainWindow();
+        var vm = (MainViewModel)window.DataContext!;
+        var clock = window.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.CommandParameter, "Clock"));
+
+        clock.Command!.Execute(clock.CommandParameter);
+
+        Assert.Equal("Clock", vm.SelectedOutput);
+        vm.Dispose();
+    }
 }
