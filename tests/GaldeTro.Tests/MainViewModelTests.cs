@@ -8,7 +8,10 @@ namespace GaldeTro.Tests;
 
 public class MainViewModelTests : DataFolderTest
 {
-    private readonly MainViewModel _vm = new();
+    private readonly MainViewModel _vm;
+
+    // Built after DataFolderTest has moved the data folder, so it never reads the user's settings.
+    public MainViewModelTests() => _vm = new MainViewModel();
 
     public override void Dispose()
     {

@@ -7,9 +7,17 @@ using GaldeTro.ViewModels;
 
 namespace GaldeTro.Tests;
 
-public class UpdateFlowTests
+public class UpdateFlowTests : DataFolderTest
 {
-    private readonly MainViewModel _vm = new();
+    private readonly MainViewModel _vm;
+
+    public UpdateFlowTests() => _vm = new MainViewModel();
+
+    public override void Dispose()
+    {
+        _vm.Dispose();
+        base.Dispose();
+    }
 
     /// <summary>Runs the menu check against the given answer and returns the text of the one window it opened.</summary>
     private async Task<string> CheckFromMenu(Func<HttpResponseMessage> answer)
