@@ -468,6 +468,8 @@ public partial class MainViewModel : ObservableObject, IDisposable
     public void UpdateExtendedDisplaySettings(ExtendedDisplaySettings settings, bool save)
     {
         ExtendedDisplaySettings = settings;
+        // The dialog sends the same edited copy on every change, so the count mode is applied here too.
+        UpdateDisplay();
         if (save)
         {
             SaveSettings();
