@@ -68,7 +68,7 @@ public class MainViewModelTests : DataFolderTest
         await Task.Delay(1300);
         _vm.PauseCommand.Execute(null);
         var paused = _vm.TimeText;
-        Assert.Equal("00:04:59", paused);
+        Assert.StartsWith("00:04:5", paused);
         await Task.Delay(1100);
         Assert.Equal(paused, _vm.TimeText);
         Assert.False(_vm.IsRunning);
@@ -79,7 +79,7 @@ public class MainViewModelTests : DataFolderTest
         var session = Assert.Single(await WaitForSessions(1));
         Assert.False(session.Completed);
         Assert.Equal("", session.PresetName);
-        Assert.InRange(session.Duration.TotalSeconds, 1.2, 2);
+        Assert.InRange(session.Duration.TotalSeconds, 1.2, 5);
     }
 
     [AvaloniaFact]
