@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using GaldeTro.Helpers;
 using GaldeTro.Views;
 
@@ -12,7 +13,7 @@ public class StatisticsTests : DataFolderTest
     public async Task StatisticsWindow_ShowsRecordedSession()
     {
         await UsageStatistics.RecordSessionAsync(new UsageSession
-            { StartTime = DateTime.Now, Duration = TimeSpan.FromMinutes(5), PresetName = "Charla", Completed = true });
+            { StartTime = DateTime.Now, Duration = new TimeSpan(0, 5, 7), PresetName = "Charla", Completed = true });
 
         var window = new StatisticsWindow();
         window.Show();
@@ -25,6 +26,8 @@ public class StatisticsTests : DataFolderTest
 
         Assert.Contains("Total de Sesiones: 1", summary.Text);
         Assert.Single(window.FindControl<DataGrid>("SessionsDataGrid")!.ItemsSource!.Cast<UsageSession>());
+        await Task.Delay(100);
+        Assert.Contains("00:05:07", window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text));
         window.Close();
     }
 
