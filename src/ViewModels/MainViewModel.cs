@@ -525,7 +525,6 @@ public partial class MainViewModel : ObservableObject, IDisposable
         var playlist = Playlist.ToList();
         try
         {
-            Directory.CreateDirectory(AppPaths.DataDirectory);
             Task.Run(() => ConfigurationExporter.ExportConfigurationAsync(
                 path, presets, playlist, RemoteSettings, RemoteDisplaySettings, ExtendedDisplaySettings))
                 .GetAwaiter().GetResult();
