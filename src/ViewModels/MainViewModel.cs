@@ -40,6 +40,7 @@ public partial class MainViewModel : ObservableObject, IDisposable
     private bool _zeroReached;
     private bool _sessionActive;
     private DateTime _sessionStart;
+    private TimeSpan _sessionOffset;
     private string _presetName = string.Empty;
     private bool _loadingSettings;
     private bool _disposed;
@@ -93,7 +94,7 @@ public partial class MainViewModel : ObservableObject, IDisposable
             return;
         }
 
-        // Stopped at zero without overtime: nothing left to count until a reset.
+        // Stopped at zero without overtime: nothing left to count until a reset or more time.
         if (_zeroReached && !ExtendedDisplaySettings.ContinueCountingAfterZero)
         {
             return;
@@ -101,13 +102,20 @@ public partial class MainViewModel : ObservableObject, IDisposable
 
         if (!_sessionActive && !_zeroReached)
         {
-            _sessionActive = true;
-            _sessionStart = DateTime.Now;
+            BeginSession();
         }
 
         _stopwatch.Restart();
         IsRunning = true;
         UpdateDisplay();
+    }
+
+    // A session counts from its start, or from time added after a zero, to its own zero.
+    private void BeginSession()
+    {
+        _sessionActive = true;
+        _sessionStart = DateTime.Now;
+        _sessionOffset = Elapsed;
     }
 
     [RelayCommand]
@@ -157,6 +165,16 @@ public partial class MainViewModel : ObservableObject, IDisposable
         var floor = Elapsed > TimeSpan.Zero && !_zeroReached ? Elapsed : TimeSpan.Zero;
         var newDuration = Duration + delta;
         Duration = newDuration < floor ? floor : newDuration;
+        // Time added after zero counts down again to a new zero.
+        if (_zeroReached && Remaining > TimeSpan.Zero)
+        {
+            _zeroReached = false;
+            if (IsRunning)
+            {
+                BeginSession();
+            }
+        }
+
         UpdateDisplay();
     }
 
@@ -186,7 +204,7 @@ public partial class MainViewModel : ObservableObject, IDisposable
             CurrentPlaylistItem.IsCompleted = true;
         }
 
-        RecordSession(true, Duration);
+        RecordSession(true, Duration - _sessionOffset);
         _sessionActive = false;
 
         if (!ExtendedDisplaySettings.ContinueCountingAfterZero)
@@ -229,7 +247,7 @@ public partial class MainViewModel : ObservableObject, IDisposable
     /// </summary>
     private void EndRun()
     {
-        var elapsed = Elapsed;
+        var elapsed = Elapsed - _sessionOffset;
         StopClock();
         if (_sessionActive && elapsed > TimeSpan.Zero)
         {
@@ -405,7 +423,7 @@ public partial class MainViewModel : ObservableObject, IDisposable
 
     private void PlaylistItem_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(TimerItem.Name))
+        if (e.PropertyName is nameof(TimerItem.Name) or nameof(TimerItem.IsCompleted))
         {
             SaveSettings();
         }

@@ -1,4 +1,6 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Data.Converters;
 using Avalonia.Media;
 using GaldeTro.ViewModels;
@@ -20,5 +22,8 @@ public partial class TimerWindow : Window
     public TimerWindow()
     {
         InitializeComponent();
+        // Es para el público: si el sistema la activa (p. ej. al pasar a pantalla completa), el foco
+        // vuelve a la ventana principal, donde están los atajos del operador.
+        Activated += (_, _) => (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.Activate();
     }
 }

@@ -28,7 +28,7 @@ public class MainViewModelTests : DataFolderTest
         }
     }
 
-    private static async Task<List<UsageSession>> WaitForSessions(int count)
+    internal static async Task<List<UsageSession>> WaitForSessions(int count)
     {
         var end = DateTime.UtcNow.AddSeconds(5);
         var sessions = (await UsageStatistics.LoadStatisticsAsync()).Sessions;
@@ -58,6 +58,40 @@ public class MainViewModelTests : DataFolderTest
         Assert.True(session.Completed);
         Assert.Equal("Charla", session.PresetName);
         Assert.Equal(TimeSpan.FromSeconds(1), session.Duration);
+        using var reloaded = new MainViewModel();
+        Assert.True(Assert.Single(reloaded.Playlist).IsCompleted);
+    }
+
+    [AvaloniaFact]
+    public async Task TimeAddedAfterZero_CountsDownToANewZero_WithOrWithoutOvertime()
+    {
+        var item = new TimerItem("Charla", 0, 0, 1);
+        _vm.Playlist.Add(item);
+        _vm.SelectPlaylistItemCommand.Execute(item);
+        _vm.StartCommand.Execute(null);
+        await WaitUntil(() => !_vm.IsRunning);
+        item.IsCompleted = false;
+
+        _vm.AdjustTimeCommand.Execute("1s");
+        Assert.Equal("00:00:01", _vm.TimeText);
+        _vm.StartCommand.Execute(null);
+        Assert.True(_vm.IsRunning);
+        await WaitUntil(() => !_vm.IsRunning);
+        Assert.True(item.IsCompleted);
+
+        // In overtime the clock runs on; time that brings it back above zero gives a new zero.
+        _vm.UpdateExtendedDisplaySettings(new ExtendedDisplaySettings { ContinueCountingAfterZero = true }, false);
+        _vm.StartCommand.Execute(null);
+        await WaitUntil(() => _vm.TimeText.StartsWith('-'));
+        _vm.AdjustTimeCommand.Execute("2s");
+        Assert.StartsWith("00:00:0", _vm.TimeText);
+        await WaitUntil(() => _vm.TimeText.StartsWith('-'));
+
+        var sessions = await WaitForSessions(3);
+        Assert.Equal(3, sessions.Count);
+        Assert.All(sessions, s => Assert.True(s.Completed));
+        Assert.Equal(TimeSpan.FromSeconds(1), sessions[1].Duration);
+        Assert.InRange(sessions[2].Duration.TotalSeconds, 1, 2);
     }
 
     [AvaloniaFact]

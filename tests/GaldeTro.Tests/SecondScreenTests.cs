@@ -32,6 +32,8 @@ public class SecondScreenTests : DataFolderTest
         vm.ExtendToSecondScreenCommand.Execute(null);
         var window = vm._timerWindow!;
         Assert.True(window.IsVisible);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(window.IsActive);
         Assert.Equal(WindowState.FullScreen, window.WindowState);
         Assert.Equal(new PixelPoint(3200, 0), window.Position);
         Assert.True(vm.IsFullscreen);

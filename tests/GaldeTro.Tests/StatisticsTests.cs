@@ -13,7 +13,7 @@ public class StatisticsTests : DataFolderTest
     public async Task StatisticsWindow_ShowsRecordedSession()
     {
         await UsageStatistics.RecordSessionAsync(new UsageSession
-            { StartTime = DateTime.Now, Duration = new TimeSpan(0, 5, 7), PresetName = "Charla", Completed = true });
+            { StartTime = DateTime.Now, Duration = new TimeSpan(0, 0, 5, 7, 940), PresetName = "Charla", Completed = true });
 
         var window = new StatisticsWindow();
         window.Show();
