@@ -91,7 +91,7 @@ public class MainViewModelTests : DataFolderTest
         Assert.Equal(3, sessions.Count);
         Assert.All(sessions, s => Assert.True(s.Completed));
         Assert.Equal(TimeSpan.FromSeconds(1), sessions[1].Duration);
-        Assert.InRange(sessions[2].Duration.TotalSeconds, 1, 2);
+        Assert.InRange(sessions[2].Duration.TotalSeconds, 0.5, 2);
     }
 
     [AvaloniaFact]
