@@ -40,8 +40,8 @@ public class MainViewModelTests : DataFolderTest
         return sessions;
     }
 
-    [AvaloniaFact]
-    public async Task ShortRun_ReachesZero_MarksItemCompleted_AndRecordsCompletedSession()
+    // A one-second playlist item, selected, started and run until the clock stops at zero.
+    private async Task<TimerItem> RunOneSecondItemToZero()
     {
         var item = new TimerItem("Charla", 0, 0, 1);
         _vm.Playlist.Add(item);
@@ -50,6 +50,13 @@ public class MainViewModelTests : DataFolderTest
         Assert.True(_vm.IsRunning);
 
         await WaitUntil(() => !_vm.IsRunning);
+        return item;
+    }
+
+    [AvaloniaFact]
+    public async Task ShortRun_ReachesZero_MarksItemCompleted_AndRecordsCompletedSession()
+    {
+        var item = await RunOneSecondItemToZero();
 
         Assert.True(item.IsCompleted);
         Assert.Equal("00:00:00", _vm.TimeText);
@@ -65,11 +72,7 @@ public class MainViewModelTests : DataFolderTest
     [AvaloniaFact]
     public async Task TimeAddedAfterZero_CountsDownToANewZero_WithOrWithoutOvertime()
     {
-        var item = new TimerItem("Charla", 0, 0, 1);
-        _vm.Playlist.Add(item);
-        _vm.SelectPlaylistItemCommand.Execute(item);
-        _vm.StartCommand.Execute(null);
-        await WaitUntil(() => !_vm.IsRunning);
+        var item = await RunOneSecondItemToZero();
         item.IsCompleted = false;
 
         _vm.AdjustTimeCommand.Execute("1s");
