@@ -6,6 +6,7 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.LogicalTree;
+using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Platform;
 
 namespace GaldeTro.Localization;
@@ -98,8 +99,8 @@ public sealed class LocalizationManager : INotifyPropertyChanged
                 foreach (var provider in mergedDictionaries.ToList())
                 {
                     bool shouldRemove = false;
-                    // The ResourceInclude branch matches on this simple type name, so every
-                    // provider of that type is removed, whatever it points to.
+                    // The ResourceInclude branch matches on this simple type name; of those, only
+                    // an include of the string resources is removed.
                     string providerType = provider.GetType().Name;
                     
                     Console.WriteLine($"🔍 Checking provider: {providerType}");
@@ -117,10 +118,11 @@ public sealed class LocalizationManager : INotifyPropertyChanged
                     // Check if it's a ResourceInclude (common when using Avalonia.Markup.Xaml)
                     else if (providerType == "ResourceInclude")
                     {
-                        // ResourceInclude es probablemente nuestro diccionario de idioma
-                        // ya que es el único tipo de provider que cargamos así
-                        shouldRemove = true;
-                        Console.WriteLine($"✅ Found ResourceInclude (assuming language resource)");
+                        // Un ResourceInclude solo es de idioma si apunta a StringResources;
+                        // los demás (temas, densidad) conservan sus recursos
+                        shouldRemove = provider is ResourceInclude { Source: { } includeSource } &&
+                                       includeSource.ToString().Contains("StringResources.");
+                        Console.WriteLine($"✅ ResourceInclude is language resource: {shouldRemove}");
                     }
                     // Check by source path
                     else
@@ -158,13 +160,13 @@ public sealed class LocalizationManager : INotifyPropertyChanged
                     }
                 }
                 
-                // Si no encontramos ninguno, al menos remover el primero (que probablemente es el de idioma)
-                if (toRemove.Count == 0 && mergedDictionaries.Count > 0)
+                // Si no encontramos ninguno, remover al menos el que añadió el cambio anterior
+                if (toRemove.Count == 0 && _currentDictionary != null)
                 {
-                    // This method always inserts its dictionary at index 0, so after an earlier
-                    // switch the first provider is the one it added.
-                    Console.WriteLine($"⚠️ No language dictionaries identified, removing first provider as fallback");
-                    toRemove.Add(mergedDictionaries[0]);
+                    // Only the dictionary an earlier switch added; on the first switch nothing
+                    // merged is this method's, so every other provider stays.
+                    Console.WriteLine($"⚠️ No language dictionaries identified, removing the previous language dictionary as fallback");
+                    toRemove.Add(_currentDictionary);
                 }
                 
                 // Remove old dictionaries

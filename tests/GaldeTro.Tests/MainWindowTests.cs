@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Media;
 using GaldeTro.Localization;
 using GaldeTro.Models;
@@ -18,10 +19,15 @@ public class MainWindowTests : DataFolderTest
     {
         var window = new MainWindow();
         var menu = window.FindControl<MenuItem>("LanguageMenuItem")!;
+        // A resource include that is not a language one survives the switch with its resources.
+        var merged = Application.Current!.Resources.MergedDictionaries;
+        var extra = new ResourceInclude((Uri?)null) { Source = new Uri("avares://GaldeTro.Tests/ExtraResources.axaml") };
+        merged.Add(extra);
         try
         {
             LocalizationManager.Instance.SetLanguage(SupportedLanguage.English);
             Assert.Equal("Language", menu.Header);
+            Assert.Contains(extra, merged);
             ((MainViewModel)window.DataContext!).SelectedOutput = "Clock";
             LocalizationManager.Instance.SetLanguage(SupportedLanguage.Spanish);
             Assert.Equal("Idioma", menu.Header);
@@ -31,6 +37,7 @@ public class MainWindowTests : DataFolderTest
         }
         finally
         {
+            merged.Remove(extra);
             LocalizationManager.Instance.SetLanguage(SupportedLanguage.Spanish);
             ((MainViewModel)window.DataContext!).Dispose();
         }
