@@ -19,7 +19,7 @@ public class MainWindowTests : DataFolderTest
     {
         var window = new MainWindow();
         var menu = window.FindControl<MenuItem>("LanguageMenuItem")!;
-        // A resource include that is not a language one survives the switch with its resources.
+        // A resource include that is not a language one stays merged after the switch.
         var merged = Application.Current!.Resources.MergedDictionaries;
         var extra = new ResourceInclude((Uri?)null) { Source = new Uri("avares://GaldeTro.Tests/ExtraResources.axaml") };
         merged.Add(extra);
