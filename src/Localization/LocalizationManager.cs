@@ -134,7 +134,7 @@ public sealed class LocalizationManager : INotifyPropertyChanged
                             var sourceProperty = provider.GetType().GetProperty("Source");
                             if (sourceProperty != null)
                             {
-                                var sourceValue = sourceProperty.GetValue(provider)?.ToString() ?? null;
+                                var sourceValue = sourceProperty.GetValue(provider)?.ToString();
                                 if (sourceValue != null)
                                 {
                                     // A plain substring match on the source text.
@@ -446,7 +446,7 @@ public sealed class LocalizationManager : INotifyPropertyChanged
                     // are skipped, and a repeated key keeps its last value.
                     foreach (var element in doc.Descendants(ns + "String"))
                     {
-                        var keyAttr = element.Attribute(System.Xml.Linq.XName.Get("Key", "http://schemas.microsoft.com/winfx/2006/xaml"));
+                        var keyAttr = element.Attribute(ns + "Key");
                         if (keyAttr != null && !string.IsNullOrEmpty(keyAttr.Value))
                         {
                             var key = keyAttr.Value;
