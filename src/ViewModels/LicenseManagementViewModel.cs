@@ -80,7 +80,7 @@ public sealed partial class LicenseManagementViewModel : ObservableObject
                 // The key is cleared but the email kept, so another key can be entered for the
                 // same address.
                 ActivationKey = string.Empty;
-                SelectedTabIndex = 1;
+                SelectedTabIndex = (int)LicenseManagementTab.Management;
             }
         }
         catch (Exception ex)
@@ -113,9 +113,9 @@ public sealed partial class LicenseManagementViewModel : ObservableObject
             // includes all statuses.
             var active = licenses.Count(l =>
                 l.Status is
-                    GaldeTro.Models.LicenseStatus.Active
-                    or GaldeTro.Models.LicenseStatus.Pending);
-            var suspended = licenses.Count(l => l.Status == GaldeTro.Models.LicenseStatus.Suspended);
+                    LicenseStatus.Active
+                    or LicenseStatus.Pending);
+            var suspended = licenses.Count(l => l.Status == LicenseStatus.Suspended);
             StatusMessage = suspended > 0 && active == 0
                 ? $"Sincronizado: {suspended} licencia(s) desactivada(s) en el servidor."
                 : $"Licencias sincronizadas ({Licenses.Count}).";
