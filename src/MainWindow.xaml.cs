@@ -310,9 +310,9 @@ namespace GaldeTro
             {
                 // Buscar el archivo HTML en el directorio de la aplicación
                 string appDirectory = AppDomain.CurrentDomain.BaseDirectory;
-                string manualPath = System.IO.Path.Combine(appDirectory, "Manual_Usuario_GaldeTro.html");
+                string manualPath = Path.Combine(appDirectory, "Manual_Usuario_GaldeTro.html");
                 
-                if (System.IO.File.Exists(manualPath))
+                if (File.Exists(manualPath))
                 {
                     // Abrir el archivo HTML con el navegador predeterminado
                     var psi = new System.Diagnostics.ProcessStartInfo
@@ -773,7 +773,7 @@ namespace GaldeTro
         
         // ==================== CUSTOM PRESETS ====================
         
-        private void CustomPresetsListBox_DoubleTapped(object? sender, Avalonia.Input.TappedEventArgs e)
+        private void CustomPresetsListBox_DoubleTapped(object? sender, TappedEventArgs e)
         {
             if (sender is ListBox lb && lb.SelectedItem is CustomPreset preset)
             {
